@@ -47,6 +47,31 @@ namespace FakePhoto.Tests
             return output.ToString();
         }
 
+        private static string Picture(SKColor colour, int width, int height)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "fakephoto-" + colour + ".jpg");
+            using (var bitmap = new SKBitmap(width, height))
+            {
+                bitmap.Erase(colour);
+                File.WriteAllBytes(path, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Jpeg, 95).ToArray());
+            }
+            return path;
+        }
+
+        private static void AssertColour(SKColor expected, SKColor actual)
+        {
+            Assert.True(Math.Abs(expected.Red - actual.Red) + Math.Abs(expected.Green - actual.Green) + Math.Abs(expected.Blue - actual.Blue) < 30,
+                "expected " + expected + ", got " + actual);
+        }
+
+        private static bool StoreHolds(string file)
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                return store.FileExists(file);
+            }
+        }
+
         [Fact]
         public void StartShowsMainPageWithFrameListAndAppBar()
         {
@@ -57,6 +82,34 @@ namespace FakePhoto.Tests
             Assert.Contains("list of 3 items, selected 0", output);
             Assert.Contains("app bar: Camera | Picture\n", output);
             Assert.Contains("menu: switch camera | reset | help", output);
+        }
+
+        [Fact]
+        public void ChosenPictureIsSavedUnderTheMaskedFrame()
+        {
+            var red = new SKColor(220, 20, 20);
+            var output = Run("tap Picture", Picture(red, 480, 800), "screen", "tap Save", "tap Save");
+
+            Assert.True(StoreHolds("Image"));
+            Assert.Contains("image BaseImage 480x800, turned 0, scaled 1, moved 0,-100", output);
+            Assert.Contains("app bar: Camera | Picture | Save", output);
+            Assert.True(File.Exists(Path.Combine(AppFolder, "Pictures", "SavedPicture (1).jpg")));
+            using (var saved = SKBitmap.Decode(Path.Combine(AppFolder, "Pictures", "SavedPicture.jpg")))
+            {
+                Assert.Equal(480, saved.Width);
+                AssertColour(red, saved.GetPixel(240, 330));
+                AssertColour(new SKColor(40, 60, 200), saved.GetPixel(20, 20));
+            }
+        }
+
+        [Fact]
+        public void CancelledChooserLeavesNoPicture()
+        {
+            var output = Run("tap Picture", "", "screen");
+
+            Assert.False(StoreHolds("Image"));
+            Assert.DoesNotContain("BaseImage", output);
+            Assert.Contains("app bar: Camera | Picture\n", output);
         }
     }
 }
