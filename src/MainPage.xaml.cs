@@ -229,7 +229,7 @@ namespace FakePhoto
                 return;
             }
 
-            Camera = new Microsoft.Devices.PhotoCamera();
+            Camera = new Microsoft.Devices.PhotoCamera(App.RootSavedData.CamType);
             EventHandler o = (o2, e2) =>
             {
                 if (Camera != null)
@@ -642,6 +642,7 @@ namespace FakePhoto
         private void ApplicationBarMenuItem_SwitchCamera(object sender, EventArgs e)
         {
             CloseCamera();
+            App.RootSavedData.CamType = App.RootSavedData.CamType == CameraType.FrontFacing ? CameraType.Primary : CameraType.FrontFacing;
             StartCamera();
         }
 

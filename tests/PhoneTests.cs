@@ -111,5 +111,30 @@ namespace FakePhoto.Tests
             Assert.DoesNotContain("BaseImage", output);
             Assert.Contains("app bar: Camera | Picture\n", output);
         }
+
+        [Fact]
+        public void CameraCapturesOnlyWhenItSeesAPicture()
+        {
+            var output = Run("tap Camera", "shutter full", "", "screen");
+
+            Assert.Contains("camera opened: FrontFacing", output);
+            Assert.Contains("app bar: Capture\n", output);
+            Assert.False(StoreHolds("Image"));
+
+            output = Run("tap Camera", "tap Capture", Picture(SKColors.Yellow, 640, 480), "screen");
+
+            Assert.True(StoreHolds("Image"));
+            Assert.Contains("image BaseImage 640x480, turned 90, scaled 1.333, moved 0,-50", output);
+            Assert.Contains("app bar: Camera | Picture | Save", output);
+        }
+
+        [Fact]
+        public void SwitchCameraOpensTheOtherCamera()
+        {
+            var output = Run("tap Camera", "tap switch camera");
+
+            Assert.Contains("camera opened: FrontFacing\ncamera opened: Primary", output);
+            Assert.Equal(Microsoft.Devices.CameraType.Primary, App.RootSavedData.CamType);
+        }
     }
 }

@@ -70,7 +70,7 @@ namespace Microsoft.Devices
         public event EventHandler<CameraOperationCompletedEventArgs> AutoFocusCompleted;
         public event EventHandler<ContentReadyEventArgs> CaptureImageAvailable;
 
-        public PhotoCamera() : base(CameraType.Primary)
+        public PhotoCamera(CameraType type) : base(type)
         {
         }
 
