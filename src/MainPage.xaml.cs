@@ -654,6 +654,7 @@ namespace FakePhoto
         private void ApplicationBarMenuItem_Reset(object sender, EventArgs e)
         {
             Reset();
+            UpdateAppBar();
         }
 
         private void Reset()

@@ -4,6 +4,8 @@ using System.IO.IsolatedStorage;
 using FakePhoto;
 using Microsoft.Phone.Marketplace;
 using PhoneHost;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
 using SkiaSharp;
 using Xunit;
 
@@ -62,6 +64,12 @@ namespace FakePhoto.Tests
         {
             Assert.True(Math.Abs(expected.Red - actual.Red) + Math.Abs(expected.Green - actual.Green) + Math.Abs(expected.Blue - actual.Blue) < 30,
                 "expected " + expected + ", got " + actual);
+        }
+
+        private SKColor FrameColour()
+        {
+            var frame = (WriteableBitmap)((Image)phone.Page.FindName("FrameImage")).Source;
+            return new SKColor((uint)frame.Pixels[20 * 480 + 20]);
         }
 
         private static bool StoreHolds(string file)
@@ -135,6 +143,55 @@ namespace FakePhoto.Tests
 
             Assert.Contains("camera opened: FrontFacing\ncamera opened: Primary", output);
             Assert.Equal(Microsoft.Devices.CameraType.Primary, App.RootSavedData.CamType);
+        }
+
+        [Fact]
+        public void DragAndPinchMoveTurnAndScaleThePicture()
+        {
+            var red = new SKColor(220, 20, 20);
+            var output = Run("tap Picture", Picture(red, 480, 800), "drag 0 300", "screen", "tap Save",
+                "pinch 100 300 110 300 0 300 460 300", "screen", "pinch 100 100 200 100 150 50 150 150", "screen");
+
+            Assert.Contains("turned 0, scaled 1, moved 0,200", output);
+            Assert.Contains("turned 0, scaled 10, moved 125,200", output);
+            Assert.Contains("turned -270, scaled 10, moved 125,200", output);
+            using (var saved = SKBitmap.Decode(Path.Combine(AppFolder, "Pictures", "SavedPicture.jpg")))
+            {
+                AssertColour(SKColors.Black, saved.GetPixel(240, 150));
+                AssertColour(red, saved.GetPixel(240, 330));
+            }
+        }
+
+        [Fact]
+        public void TrialOffersTheFullVersionInsteadOfAnotherFrame()
+        {
+            var output = Run("select 1", "no", "select 2", "ok");
+
+            Assert.Contains("message box \"Trial contains only one frame\": Buy full version?", output);
+            Assert.Equal(2, output.Split("marketplace shows this app").Length);
+            Assert.Equal(0, App.RootSavedData.SelectedFrameIndex);
+            AssertColour(new SKColor(40, 60, 200), FrameColour());
+        }
+
+        [Fact]
+        public void FullVersionChangesFrameAndReadjustsThePicture()
+        {
+            LicenseInformation.FullVersionForTest = true;
+            var output = Run("tap Picture", Picture(SKColors.Red, 480, 800), "select 2", "screen");
+
+            Assert.DoesNotContain("message box", output);
+            Assert.Contains("turned -15, scaled 1.25, moved -30,-140", output);
+            Assert.Equal(2, App.RootSavedData.SelectedFrameIndex);
+            AssertColour(new SKColor(230, 130, 20), FrameColour());
+        }
+
+        [Fact]
+        public void ResetRemovesThePictureAndSave()
+        {
+            var output = Run("tap Picture", Picture(SKColors.Red, 480, 800), "tap reset", "screen");
+
+            Assert.False(StoreHolds("Image"));
+            Assert.Contains("app bar: Camera | Picture\n", output);
         }
     }
 }
