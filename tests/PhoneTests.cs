@@ -193,5 +193,28 @@ namespace FakePhoto.Tests
             Assert.False(StoreHolds("Image"));
             Assert.Contains("app bar: Camera | Picture\n", output);
         }
+
+        [Fact]
+        public void HelpShowsVersionAndOpensTheSiteThenGoesBack()
+        {
+            var output = Run("tap Picture", Picture(SKColors.Red, 480, 800), "tap help", "screen", "tap www.photostudio.example", "back", "screen");
+
+            Assert.Contains("page /HelpPage.xaml\ntext FAKE PHOTO Version 1.0", output);
+            Assert.Contains("web browser opens http://www.photostudio.example", output);
+            Assert.Contains("page /MainPage.xaml\nimage BottomFrameImage 480x800\nimage BaseImage 480x800, turned 0, scaled 1, moved 0,-100", output);
+        }
+
+        [Fact]
+        public void StateIsKeptAcrossDeactivationAndRestart()
+        {
+            LicenseInformation.FullVersionForTest = true;
+            Run("tap Picture", Picture(SKColors.Red, 480, 800), "select 1", "drag 5 5", "tap switch camera", "back", "deactivate", "activate");
+            var output = Run("screen");
+
+            Assert.Contains("image BaseImage 480x800, turned 10, scaled 0.8, moved 25,-55", output);
+            Assert.Contains("list of 3 items, selected 1", output);
+            Assert.Equal(Microsoft.Devices.CameraType.Primary, App.RootSavedData.CamType);
+            AssertColour(new SKColor(30, 160, 60), FrameColour());
+        }
     }
 }
