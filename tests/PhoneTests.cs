@@ -1,17 +1,16 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
-using FakePhoto;
-using Microsoft.Phone.Marketplace;
-using PhoneHost;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
+using Microsoft.Phone.Marketplace;
+using PhoneHost;
 using SkiaSharp;
 using Xunit;
 
 namespace FakePhoto.Tests
 {
-    public partial class PhoneTests : IDisposable
+    public class PhoneTests : IDisposable
     {
         private static readonly string AppFolder = Path.GetDirectoryName(typeof(App).Assembly.Location);
         private readonly TextWriter console = Console.Out;

@@ -1,10 +1,8 @@
 // Stands in for Silverlight's controls, shapes, touch input and navigation service.
 using System;
 using System.Collections.Generic;
-using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Windows.Threading;
 using Microsoft.Phone.Controls;
 using SkiaSharp;
 
