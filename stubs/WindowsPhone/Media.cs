@@ -159,8 +159,7 @@ namespace System.Windows.Media.Imaging
 
     public enum BitmapCreateOptions
     {
-        None,
-        DelayCreation
+        None
     }
 
     public class BitmapImage : BitmapSource

@@ -108,8 +108,7 @@ namespace System.Windows
             if (type == typeof(Thickness))
             {
                 var n = value.Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-                return n.Length == 1 ? new Thickness(n[0], n[0], n[0], n[0])
-                    : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
+                return new Thickness(n[0], n[1], n[2], n[3]);
             }
             return type == typeof(object) ? value : System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
@@ -127,7 +126,7 @@ namespace System.Windows
                 var current = property.GetValue(target);
                 if (current is IDictionary dictionary)
                 {
-                    dictionary[(string)child.Attribute(X + "Name") ?? (string)child.Attribute(X + "Key")] = value;
+                    dictionary[(string)child.Attribute(X + "Name")] = value;
                 }
                 else if (current is IList list)
                 {
