@@ -13,6 +13,7 @@ using System.Windows.Shapes;
 using System.Linq;
 using System.Xml.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using Microsoft.Phone.Shell;
 using System.Windows.Input;
 using Microsoft.Devices;
@@ -61,10 +62,10 @@ namespace FakePhoto
             {
                 FrameData fd = new FrameData
                 {
-                    X = Double.Parse(frameXml.Attribute("x").Value),
-                    Y = Double.Parse(frameXml.Attribute("y").Value),
-                    Angle = Double.Parse(frameXml.Attribute("angle").Value),
-                    Size = Double.Parse(frameXml.Attribute("size").Value)
+                    X = Double.Parse(frameXml.Attribute("x").Value, CultureInfo.InvariantCulture),
+                    Y = Double.Parse(frameXml.Attribute("y").Value, CultureInfo.InvariantCulture),
+                    Angle = Double.Parse(frameXml.Attribute("angle").Value, CultureInfo.InvariantCulture),
+                    Size = Double.Parse(frameXml.Attribute("size").Value, CultureInfo.InvariantCulture)
                 };
 
                 Image image = new Image();
@@ -642,7 +643,7 @@ namespace FakePhoto
         private void ApplicationBarMenuItem_SwitchCamera(object sender, EventArgs e)
         {
             CloseCamera();
-            App.RootSavedData.CamType = App.RootSavedData.CamType == CameraType.FrontFacing ? CameraType.Primary : CameraType.FrontFacing;
+            App.RootSavedData.CamType = App.RootSavedData.CamType == CameraType.FrontFacing || !Microsoft.Devices.Camera.IsCameraTypeSupported(CameraType.FrontFacing) ? CameraType.Primary : CameraType.FrontFacing;
             StartCamera();
         }
 

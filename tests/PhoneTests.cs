@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Windows.Controls;
@@ -35,6 +36,8 @@ namespace FakePhoto.Tests
         {
             Console.SetOut(console);
             LicenseInformation.FullVersionForTest = false;
+            Microsoft.Devices.Camera.FrontFacingSupportedForTest = true;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         }
 
         private string Run(params string[] lines)
@@ -142,6 +145,11 @@ namespace FakePhoto.Tests
 
             Assert.Contains("camera opened: FrontFacing\ncamera opened: Primary", output);
             Assert.Equal(Microsoft.Devices.CameraType.Primary, App.RootSavedData.CamType);
+
+            Microsoft.Devices.Camera.FrontFacingSupportedForTest = false;
+            output = Run("tap Camera", "tap switch camera");
+
+            Assert.Contains("camera opened: Primary\ncamera opened: Primary", output);
         }
 
         [Fact]
@@ -176,6 +184,7 @@ namespace FakePhoto.Tests
         public void FullVersionChangesFrameAndReadjustsThePicture()
         {
             LicenseInformation.FullVersionForTest = true;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var output = Run("tap Picture", Picture(SKColors.Red, 480, 800), "select 2", "screen");
 
             Assert.DoesNotContain("message box", output);

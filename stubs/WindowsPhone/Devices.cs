@@ -26,6 +26,7 @@ namespace Microsoft.Devices
 
     public abstract class Camera : IDisposable
     {
+        internal static bool FrontFacingSupportedForTest = true;
         private bool disposed;
 
         public IEnumerable<Size> AvailableResolutions { get; } = new[]
@@ -39,13 +40,17 @@ namespace Microsoft.Devices
 
         protected Camera(CameraType type)
         {
+            if (!IsCameraTypeSupported(type))
+            {
+                throw new InvalidOperationException("This phone has no " + type + " camera");
+            }
             Console.WriteLine("camera opened: " + type);
             Raise(() => Initialized?.Invoke(this, new CameraOperationCompletedEventArgs { Succeeded = true }));
         }
 
         public static bool IsCameraTypeSupported(CameraType type)
         {
-            return true;
+            return type == CameraType.Primary || FrontFacingSupportedForTest;
         }
 
         public void Dispose()
