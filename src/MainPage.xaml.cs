@@ -57,8 +57,7 @@ namespace FakePhoto
 
             XDocument doc = XDocument.Load("frames.xml");
 
-            var framesXml = doc.Descendants("frame").Select(frameXml => frameXml);
-            foreach (var frameXml in framesXml)
+            foreach (var frameXml in doc.Descendants("frame"))
             {
                 FrameData fd = new FrameData
                 {
@@ -432,9 +431,8 @@ namespace FakePhoto
                 && FaceBitmap != null
                 )
             {
-                double factor = 1;
-                Transform.Translate.X += e.DeltaManipulation.Translation.X * factor;
-                Transform.Translate.Y += e.DeltaManipulation.Translation.Y * factor;
+                Transform.Translate.X += e.DeltaManipulation.Translation.X;
+                Transform.Translate.Y += e.DeltaManipulation.Translation.Y;
                 BaseImage.RenderTransform = Transform.Group;
             }
             if (Camera == null)
@@ -446,9 +444,8 @@ namespace FakePhoto
             WriteableBitmap wbmp = null;
             try
             {
-                string filename = ImageFilename;
                 IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
-                using (IsolatedStorageFileStream test = store.OpenFile(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                using (IsolatedStorageFileStream test = store.OpenFile(ImageFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     wbmp = PictureDecoder.DecodeJpeg(test);
                     if (wbmp != null)
@@ -622,8 +619,7 @@ namespace FakePhoto
             {
                 using (var file = store.OpenFile(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
-                    string picName = "SavedPicture.jpg";
-                    library.SavePicture(picName, file);
+                    library.SavePicture("SavedPicture.jpg", file);
                 }
             }
         }
