@@ -71,12 +71,12 @@ namespace FakePhoto
                 image.Margin = new Thickness(8, 0, 8, 0);
                 var i = FrameDatas.Count();
                 BitmapImage img = LoadImage("/frame" + i + ".jpg");
-                int c = 8;
-                WriteableBitmap imgBmp = new WriteableBitmap(img.PixelWidth / c, img.PixelHeight / c);
+                int thumbnailDivisor = 8;
+                WriteableBitmap imgBmp = new WriteableBitmap(img.PixelWidth / thumbnailDivisor, img.PixelHeight / thumbnailDivisor);
                 image.Source = img;
 
                 ScaleTransform trans = new ScaleTransform();
-                trans.ScaleX = trans.ScaleY = 1.0f / c;
+                trans.ScaleX = trans.ScaleY = 1.0f / thumbnailDivisor;
                 image.Stretch = Stretch.Uniform;
 
                 Rectangle rect = new Rectangle();
@@ -169,10 +169,10 @@ namespace FakePhoto
             WriteableBitmap maskedFrame = new WriteableBitmap(frame);
             WriteableBitmap maskWbmp = new WriteableBitmap(mask);
             SetBitmapAlpha(maskedFrame, maskWbmp);
-            Image t = new Image();
-            t.Stretch = Stretch.Uniform;
-            t.Source = maskedFrame;
-            maskedFrame.Render(t, null);
+            Image image = new Image();
+            image.Stretch = Stretch.Uniform;
+            image.Source = maskedFrame;
+            maskedFrame.Render(image, null);
             maskedFrame.Invalidate();
             return maskedFrame;
         }
@@ -230,12 +230,12 @@ namespace FakePhoto
             }
 
             Camera = new Microsoft.Devices.PhotoCamera(App.RootSavedData.CamType);
-            EventHandler o = (o2, e2) =>
+            EventHandler focusOnHalfPress = (sender, e) =>
             {
                 if (Camera != null)
                     Camera.Focus();
             };
-            Microsoft.Devices.CameraButtons.ShutterKeyHalfPressed += o;
+            Microsoft.Devices.CameraButtons.ShutterKeyHalfPressed += focusOnHalfPress;
             Camera.CaptureImageAvailable += onPhotoCaptured;
             Camera.Initialized += onCameraInitialized;
             Camera.AutoFocusCompleted += onAutoFocusCompleted;
@@ -445,9 +445,9 @@ namespace FakePhoto
             try
             {
                 IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
-                using (IsolatedStorageFileStream test = store.OpenFile(ImageFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                using (IsolatedStorageFileStream stream = store.OpenFile(ImageFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
-                    wbmp = PictureDecoder.DecodeJpeg(test);
+                    wbmp = PictureDecoder.DecodeJpeg(stream);
                     if (wbmp != null)
                     {
                         BaseImage.SizeChanged += (o, e) =>
@@ -546,11 +546,11 @@ namespace FakePhoto
         private WriteableBitmap CombineImages(WriteableBitmap faceBmp, ImageSource frameImage, int width, int height)
         {
             WriteableBitmap wbmp = new WriteableBitmap(width, height);
-            Image t = new Image();
-            t.Width = width;
-            t.Height = height;
-            t.Stretch = Stretch.Uniform;
-            t.Source = faceBmp;
+            Image image = new Image();
+            image.Width = width;
+            image.Height = height;
+            image.Stretch = Stretch.Uniform;
+            image.Source = faceBmp;
             Transforms trans = new Transforms();
             trans.Rotate.Angle = Transform.Rotate.Angle;
             trans.Scale.ScaleX = Transform.Scale.ScaleX;
@@ -559,12 +559,12 @@ namespace FakePhoto
             trans.Translate.Y = Transform.Translate.Y;
             trans.Scale.CenterX = trans.Rotate.CenterX = width / 2;
             trans.Scale.CenterY = trans.Rotate.CenterY = height / 2;
-            t.RenderTransform = null;
-            wbmp.Render(t, trans.Group);
-            t.RenderTransform = null;
-            t.Source = frameImage;
-            t.Stretch = Stretch.Uniform;
-            wbmp.Render(t, null);
+            image.RenderTransform = null;
+            wbmp.Render(image, trans.Group);
+            image.RenderTransform = null;
+            image.Source = frameImage;
+            image.Stretch = Stretch.Uniform;
+            wbmp.Render(image, null);
             wbmp.Invalidate();
             return wbmp;
         }
